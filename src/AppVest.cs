@@ -1,6 +1,5 @@
 using System.Text;
 using UnityEngine;
-using UnityEngine.Networking;
 
 public class AppVest
 {

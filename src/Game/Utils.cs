@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using System.IO;
 using BestHTTP;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using LuaInterface;

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using LuaInterface;
 using taurus.client;
 using UnityEngine;
-using UnityEngine.Networking;
 
 namespace taurus.unity
 {
