@@ -167,7 +167,7 @@ namespace LuaInterface
 
         public T RawGetIndex<T>(int index)
         {
-            object o = state.ToObject(value.Table.RawGet(index) ?? DynValue.Nil);
+            object o = state.ToObject(value.Table.RawGet(DynValue.NewNumber(index)) ?? DynValue.Nil);
             return o is T || o == null ? (T)o : (T)Convert.ChangeType(o, typeof(T));
         }
 
