@@ -5,8 +5,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using MoonSharp.Interpreter;
 using MoonSharp.Interpreter.Interop;
+using MoonSharp.Interpreter.Platforms;
 
 namespace LuaInterface
 {
@@ -36,6 +38,14 @@ namespace LuaInterface
         private readonly Dictionary<Type, LuaClass> classes = new Dictionary<Type, LuaClass>();
         private readonly IntPtr L;
         private LuaClass building;
+
+        static LuaState()
+        {
+            // MoonSharp would take the UnityEngine stand-in for the real engine and look for Unity's
+            // loader and log; it runs on plain .NET here.
+            typeof(PlatformAutoDetector).GetMethod("AutoDetectPlatformFlags", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            typeof(PlatformAutoDetector).GetProperty("IsRunningOnUnity").SetValue(null, false);
+        }
 
         public LuaState()
         {
