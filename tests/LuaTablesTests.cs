@@ -22,6 +22,7 @@ public class LuaTablesTests
         LuaBinder.Bind(lua);
         lua["sprites"] = sprites;
         lua["texts"] = texts;
+        lua["again"] = sprites;
         lua.DoString(@"
             icon = sprites:GetSprite('icon')
             missing = sprites:GetSprite('nope')
@@ -30,7 +31,8 @@ public class LuaTablesTests
             unknown = texts:GetText('nope', '|')
             count = #texts.texts
             texts.texts = { texts.texts[1], texts.texts[1] }
-            same = sprites == sprites
+            same = sprites == again
+            differ = sprites == texts
             name = tostring(sprites)
             ok, err = pcall(function() return sprites:GetSprite() end)
             okSet, errSet = pcall(function() texts.texts = 5 end)");
@@ -44,6 +46,7 @@ public class LuaTablesTests
         Assert.Equal(1.0, lua["count"]);
         Assert.Equal(2, texts.texts.Length);
         Assert.Equal(true, lua["same"]);
+        Assert.Equal(false, lua["differ"]);
         Assert.Equal("tables (LuaUIHelperSprite)", lua["name"]);
         Assert.Equal(false, lua["ok"]);
         Assert.Contains("arguments", (string)lua["err"]);
