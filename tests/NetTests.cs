@@ -104,6 +104,10 @@ public class NetTests
         Client("127.0.0.1:" + UtilsTests.FreePort(), 0).Connect();
         WaitFor("connectCode");
         Assert.Equal(1.0, lua["connectCode"]);
+
+        Client($"http://127.0.0.1:{UtilsTests.FreePort()}/", 1).Send("login", "hello", lua.GetFunction("reply"));
+        WaitFor("replied");
+        Assert.StartsWith("true login -1 ", (string)lua["replied"]);
     }
 
     [Fact]

@@ -155,10 +155,10 @@ namespace taurus.client
                         receive(await response.Content.ReadAsStringAsync());
                     }
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-                    // A request that got no answer is answered with code -1.
-                    receive(JsonSerializer.Serialize(new Packet { id = requestId, code = -1 }));
+                    // A request that got no answer is answered with code -1 and the error's text.
+                    receive(JsonSerializer.Serialize(new Packet { id = requestId, code = -1, text = e.Message }));
                 }
             });
         }
