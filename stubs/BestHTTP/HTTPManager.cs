@@ -43,8 +43,6 @@ namespace BestHTTP
         public HTTPRequestStates State { get; internal set; }
 
         public HTTPResponse Response { get; internal set; }
-
-        public Exception Exception { get; internal set; }
     }
 
     public static class HTTPManager
@@ -66,9 +64,8 @@ namespace BestHTTP
                         request.Response = new HTTPResponse((int)response.StatusCode, await response.Content.ReadAsByteArrayAsync());
                     request.State = HTTPRequestStates.Finished;
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    request.Exception = e;
                     request.State = HTTPRequestStates.Error;
                 }
                 finished.Enqueue(request);

@@ -29,7 +29,7 @@ namespace LuaInterface
         }
     }
 
-    public class LuaState : IDisposable, IUserDataDescriptor
+    public class LuaState : IUserDataDescriptor
     {
         private static readonly List<LuaState> states = new List<LuaState>();
 
@@ -111,10 +111,6 @@ namespace LuaInterface
         public void EndClass()
         {
             building = null;
-        }
-
-        public void Dispose()
-        {
         }
 
         internal DynValue ToValue(object o)

@@ -12,11 +12,6 @@ namespace UnityEngine
 
         public static double timeAsDouble { get; internal set; }
 
-        public static float time
-        {
-            get { return (float)timeAsDouble; }
-        }
-
         public static int frameCount { get; internal set; }
     }
 
