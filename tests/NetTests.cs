@@ -95,6 +95,7 @@ public class NetTests
         LuaNetClient none = Client("", 0, dxygff: true);
         none.ClearResponse();
         Assert.Throws<NullReferenceException>(() => none.Connect());
+        none.Destroy();
         VerCheck.Instance.isDXYGFF = false;
     }
 

@@ -28,7 +28,7 @@ namespace taurus.unity
             {
                 var port = LoadNetP(host);
                 // Without a parsable port, or with no relay address, the constructor returns with
-                // _netClient null, and any later call except ClearResponse will throw.
+                // _netClient null, and any later call except ClearResponse and Destroy will throw.
                 if (port == 0)
                     return;
                 var secConn = LoadNet(port);
@@ -185,7 +185,8 @@ namespace taurus.unity
         {
             // The connection is killed before the Lua references are released, so no event should
             // reach a disposed function.
-            taurus.client.NetManager.killConnection(_netClient.getId());
+            if (_netClient != null)
+                taurus.client.NetManager.killConnection(_netClient.getId());
 
             if (_callbackFunc != null)
             {
