@@ -377,7 +377,6 @@ public class PageSliderManager : MonoBehaviour, IBeginDragHandler, IDragHandler,
         Vector3 dragOffset = currentDragPosition - (Vector2)dragStartPosition;
         dragOffset.y = 0;
         
-        // === 新增：速度检测逻辑 ===
         // 计算拖动速度和方向
         float currentDirectionX = currentDragPosition.x - lastDragPosition.x;
         // Speed is pixels per second over the last frame only, e.g. 20 px in 0.016 s is 1250,
@@ -386,7 +385,6 @@ public class PageSliderManager : MonoBehaviour, IBeginDragHandler, IDragHandler,
         // Sign of zero is 1 in Unity, so a frame with no movement reads as a right swipe.
         dragDirection = Mathf.Sign(currentDirectionX);
         lastDragPosition = currentDragPosition;
-        // =========================
 
         // 只移动页面自身
         if (pages[0] != null)
@@ -490,7 +488,7 @@ public class PageSliderManager : MonoBehaviour, IBeginDragHandler, IDragHandler,
         int targetPageIndex = currentPageIndex;
         bool isQuickSwipe = dragSpeed > 500f;
 
-        // === 修改后的页面判断逻辑 ===
+        // 页面判断逻辑
         // 1. 如果滑动距离超过阈值，切换到下一页/上一页
         if (absDragDistance > snapThreshold)
         {
@@ -524,7 +522,6 @@ public class PageSliderManager : MonoBehaviour, IBeginDragHandler, IDragHandler,
             targetPageIndex = Mathf.RoundToInt(-currentX / pageSpacing);
             targetPageIndex = Mathf.Clamp(targetPageIndex, 0, pages.Length - 1);
         }
-        // ==========================
 
         // 确保有有效的引用
         bool isSwitchingPage = targetPageIndex != currentPageIndex;
