@@ -55,8 +55,7 @@ namespace Game
                 // A missing file yields null, not an empty string, so callers must check for null.
                 return null;
             }
-            string data = File.ReadAllText(path);
-            return data;
+            return File.ReadAllText(path);
         }
 
         public static void ClearLocalFile(long uid)
@@ -81,7 +80,7 @@ namespace Game
                 {
                     // Sampling uses normalized coordinates j/width and i/height; the last column
                     // samples just short of 1.0, so edges are not clamped.
-                    Color newColor = texture.GetPixelBilinear((float)j / (float)newTexture.width, (float)i / (float)newTexture.height);
+                    Color newColor = texture.GetPixelBilinear((float)j / newTexture.width, (float)i / newTexture.height);
                     newTexture.SetPixel(j, i, newColor);
                 }
             }
